@@ -79,7 +79,12 @@ public class PluginTests
     [Fact]
     public void AMissingBodyCostsOnlyItsOwnSkinButTheEngineerNeedsTheTurret()
     {
+        var console = System.Console.Out;
+        var log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
         StartCatalog("MageBody", "EngiTurretBody", "EngiBody");
+        System.Console.SetOut(console);
+        Assert.Contains("[Warning] Failed to add \"InvisibleCommandoSkin\" skin to \"CommandoBody\"\n[Error] System.NullReferenceException", log.ToString().Replace("\r", ""));
         Assert.Equal(new[] { "skinDefault", "beeMageSkin" }, Skins("MageBody").Select(s => s.name));
         Assert.Equal("skeleEngi", Skins("EngiBody").Last().name);
 
