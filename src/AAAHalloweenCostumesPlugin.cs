@@ -106,7 +106,7 @@ namespace AAAHalloweenCostumes
             string bodyName = "MageBody";
             // This string becomes the SkinDef's name, which is the name other code matches on when
             // it looks up the skin.
-            string skinNameToken = "beeMageSkin";
+            string skinName = "beeMageSkin";
             try
             {
                 var bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
@@ -116,7 +116,7 @@ namespace AAAHalloweenCostumes
                 var skinDefInfo = new R2API.LoadoutAPI.SkinDefInfo
                 {
                     Icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AAAHalloweenCostumes\\Icons\\beeMageSkinIcon.png"),
-                    Name = skinNameToken,
+                    Name = skinName,
                     NameToken = "ELMEMEX_SKIN_BEEMAGESKIN_NAME",
                     RootObject = rootObject,
                     BaseSkins = new SkinDef[]
@@ -164,7 +164,7 @@ namespace AAAHalloweenCostumes
             {
                 // A failure is logged and swallowed, so one missing body or asset does not stop
                 // the other skins from being added.
-                UnityEngine.Debug.LogWarning("Failed to add \"" + skinNameToken + "\" skin to \"" + bodyName + "\"");
+                UnityEngine.Debug.LogWarning("Failed to add \"" + skinName + "\" skin to \"" + bodyName + "\"");
                 UnityEngine.Debug.LogError(ex);
             }
         }
@@ -174,7 +174,7 @@ namespace AAAHalloweenCostumes
             string bodyName = "EngiTurretBody";
             // Keep this in step with the name matched in AddEngiBodySkeleEngiSkin's minion
             // replacement.
-            string skinNameToken = "jackoturret";
+            string skinName = "jackoturret";
             try
             {
                 var bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
@@ -184,7 +184,7 @@ namespace AAAHalloweenCostumes
                 var skinDefInfo = new R2API.LoadoutAPI.SkinDefInfo
                 {
                     Icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AAAHalloweenCostumes\\Icons\\jackoturretIcon.png"),
-                    Name = skinNameToken,
+                    Name = skinName,
                     NameToken = "ELMEMEX_SKIN_JACKOTURRET_NAME",
                     RootObject = rootObject,
                     BaseSkins = new SkinDef[]
@@ -221,7 +221,7 @@ namespace AAAHalloweenCostumes
             }
             catch (Exception ex)
             {
-                UnityEngine.Debug.LogWarning("Failed to add \"" + skinNameToken + "\" skin to \"" + bodyName + "\"");
+                UnityEngine.Debug.LogWarning("Failed to add \"" + skinName + "\" skin to \"" + bodyName + "\"");
                 UnityEngine.Debug.LogError(ex);
             }
         }
@@ -229,7 +229,7 @@ namespace AAAHalloweenCostumes
         static void AddCommandoBodyInvisibleCommandoSkinSkin()
         {
             string bodyName = "CommandoBody";
-            string skinNameToken = "InvisibleCommandoSkin";
+            string skinName = "InvisibleCommandoSkin";
             try
             {
                 var bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
@@ -239,7 +239,7 @@ namespace AAAHalloweenCostumes
                 var skinDefInfo = new R2API.LoadoutAPI.SkinDefInfo
                 {
                     Icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AAAHalloweenCostumes\\Icons\\InvisibleCommandoSkinIcon.png"),
-                    Name = skinNameToken,
+                    Name = skinName,
                     NameToken = "ELMEMEX_SKIN_INVISIBLECOMMANDOSKIN_NAME",
                     RootObject = rootObject,
                     BaseSkins = new SkinDef[]
@@ -276,7 +276,7 @@ namespace AAAHalloweenCostumes
             }
             catch (Exception ex)
             {
-                UnityEngine.Debug.LogWarning("Failed to add \"" + skinNameToken + "\" skin to \"" + bodyName + "\"");
+                UnityEngine.Debug.LogWarning("Failed to add \"" + skinName + "\" skin to \"" + bodyName + "\"");
                 UnityEngine.Debug.LogError(ex);
             }
         }
@@ -284,7 +284,7 @@ namespace AAAHalloweenCostumes
         static void AddEngiBodySkeleEngiSkin()
         {
             string bodyName = "EngiBody";
-            string skinNameToken = "skeleEngi";
+            string skinName = "skeleEngi";
             try
             {
                 var bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
@@ -294,7 +294,7 @@ namespace AAAHalloweenCostumes
                 var skinDefInfo = new R2API.LoadoutAPI.SkinDefInfo
                 {
                     Icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AAAHalloweenCostumes\\Icons\\skeleEngiIcon.png"),
-                    Name = skinNameToken,
+                    Name = skinName,
                     NameToken = "ELMEMEX_SKIN_SKELEENGI_NAME",
                     RootObject = rootObject,
                     BaseSkins = new SkinDef[]
@@ -326,7 +326,7 @@ namespace AAAHalloweenCostumes
                         new SkinDef.MinionSkinReplacement
                         {
                             // The lookup matches the SkinDef name "jackoturret" set as
-                            // skinNameToken in AddEngiTurretBodyJackoturretSkin, so that method
+                            // skinName in AddEngiTurretBodyJackoturretSkin, so that method
                             // must run first and the two strings must stay identical. If no turret
                             // skin has that name, First throws, the catch below logs it, and the
                             // engineer gets no skeleton skin at all.
@@ -343,7 +343,7 @@ namespace AAAHalloweenCostumes
             }
             catch (Exception ex)
             {
-                UnityEngine.Debug.LogWarning("Failed to add \"" + skinNameToken + "\" skin to \"" + bodyName + "\"");
+                UnityEngine.Debug.LogWarning("Failed to add \"" + skinName + "\" skin to \"" + bodyName + "\"");
                 UnityEngine.Debug.LogError(ex);
             }
         }
