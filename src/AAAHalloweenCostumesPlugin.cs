@@ -3,16 +3,9 @@ using BepInEx;
 using RoR2;
 using System;
 using R2API;
-using R2API.Utils;
 using UnityEngine;
-using Path = System.IO.Path;
 using System.Linq;
-using R2API.Networking;
-using R2API.Networking.Interfaces;
-using UnityEngine.UI;
-using R2API.AssetPlus;
 using System.Reflection;
-using System.IO;
 
 namespace AAAHalloweenCostumes
 {

@@ -79,8 +79,3 @@ namespace R2API.Utils
         public NetworkCompatibility(CompatibilityLevel compatibility, VersionStrictness versionStrictness) { }
     }
 }
-
-// Named only by the plug-in's using lines.
-namespace R2API.AssetPlus { internal static class Namespace { } }
-namespace R2API.Networking { internal static class Namespace { } }
-namespace R2API.Networking.Interfaces { internal static class Namespace { } }

@@ -132,9 +132,3 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off }
 }
-
-namespace UnityEngine.UI
-{
-    // Named only by the plug-in's using lines.
-    internal static class Namespace { }
-}
